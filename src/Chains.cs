@@ -24,6 +24,11 @@ public class Chains : MonoBehaviour
 
     List<GameObject> links;
 
+    void Start()
+    {
+        Init();
+    }
+
     public void Init()
     {
         int curNumber = 0;

@@ -106,8 +106,7 @@ public class GlobalManager : MonoBehaviour {
             ObscuredPrefs.SetBool("config_autoSpin", Data["autoSpin"].AsBool);
             ObscuredPrefs.SetBool("config_touchInAirToSpin", Data["touchInAirToSpin"].AsBool);
                                   
-            // Init runs again with the new values, so handlers added in Init are subscribed a
-            // second time.
+            // Init runs again with the new values.
             levelManager.Init();
         } else {
             Debug.Log("Remote config receive error: " + www.error);
@@ -187,9 +186,9 @@ public class GlobalManager : MonoBehaviour {
 
     public static float GetIOSVersion() {
         float versionf = -1;
-        // Reads only the first character after the prefix, so "iPhone OS 12" gives 1; if parsing
+        // Reads the major version after the prefix, so "iPhone OS 12.1" gives 12; if parsing
         // fails TryParse sets the result to 0, not -1.
-        float.TryParse((SystemInfo.operatingSystem.Replace("iPhone OS ", "")).Substring(0, 1), out versionf);
+        float.TryParse((SystemInfo.operatingSystem.Replace("iPhone OS ", "")).Split('.')[0], out versionf);
         return versionf;
     }
 }

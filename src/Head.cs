@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Exposes a Die event that the shown trigger handler does not raise.
+/// Raises Die and the vehicle's Offroader.Die when the head touches the ground layer.
 /// </summary>
 public class Head : MonoBehaviour {
 	public delegate void DieHandler(Collider2D collider);
@@ -9,5 +9,9 @@ public class Head : MonoBehaviour {
 
 	void OnTriggerEnter2D(Collider2D collider) {
 		int layer = collider.gameObject.layer;
+		if (layer == LayerMask.NameToLayer("ground")) {
+			if (Die != null) Die(collider);
+			GetComponentInParent<Offroader>().Die();
+		}
 	}
 }

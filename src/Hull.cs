@@ -64,6 +64,7 @@ public class Hull : MonoBehaviour {
         if (collision.collider.gameObject.layer != LayerMask.NameToLayer("Head"))
         {
             groundTouchTime = Time.time;
+            if (Collide != null) Collide(collision);
         }
     }
 
@@ -72,6 +73,7 @@ public class Hull : MonoBehaviour {
         if (collision.collider.gameObject.layer != LayerMask.NameToLayer("Head"))
         {
             groundTouchTime = Time.time;
+            if (Collide != null) Collide(collision);
         }
     }
 }

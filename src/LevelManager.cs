@@ -85,9 +85,11 @@ public class LevelManager : MonoBehaviour {
             Camera.main.GetComponent<CameraManager>().mainCharacter = offroader.hull.gameObject;
         }
 
-        // These subscriptions add up each time Init runs, so one flip or death can call the
-        // handlers more than once.
+        // Init runs again when the remote config arrives, so each handler is removed before it is
+        // added and stays subscribed once.
+        offroader.OnDie -= Die;
         offroader.OnDie += Die;
+        offroader.OnFlip -= Flip;
         offroader.OnFlip += Flip;
         
         offroader.acceleration = ObscuredPrefs.GetFloat("config_acceleration");

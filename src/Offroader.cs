@@ -49,6 +49,7 @@ public class Offroader : MonoBehaviour {
 
   public void Start () {
     Debug.Log("offroader start");
+    hullColor = hull.GetComponent<MeshRenderer>().material.color;
     foreach (WheelVisual wb in GetComponentsInChildren<WheelVisual>()) {
       wb.transform.position = new Vector3(0f, 0f, wb.transform.position.z);
       wb.transform.rotation = Quaternion.identity;

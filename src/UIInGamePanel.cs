@@ -9,8 +9,12 @@ public class UIInGamePanel : MonoBehaviour {
     public ProgressBar pBar;                   // Player's progress bar
 
     /// <summary>
-    /// Start does no setup; textLevel and pBar are never assigned here.
+    /// Shows the current level each time the panel is enabled.
     /// </summary>
+    void OnEnable() {
+        textLevel.text = GlobalManager.GetCurrentLevel() + "";
+    }
+
     void Start() {
     }
 }
