@@ -37,10 +37,10 @@ public static class GameScene {
         Engine.BeginLoad();
         GameObject global = Make("GlobalManager", null, typeof(GlobalManager), typeof(SfxModule), typeof(AudioSource));
         Resources.Register("GlobalManager", global);
-        Resources.Register("Level1", MakeLevel(new[] { 20f, 50f, 80f, 110f }, new[] { 0f, 3f, 1f, 1f }, true));
-        Resources.Register("Level2", MakeLevel(new[] { 20f, 60f, 100f, 130f }, new[] { 0f, 4f, 0f, 0f }, true));
+        Resources.Register("Level1", MakeLevel("Level1", new[] { 20f, 50f, 80f, 110f }, new[] { 0f, 3f, 1f, 1f }, true));
+        Resources.Register("Level2", MakeLevel("Level2", new[] { 20f, 60f, 100f, 130f }, new[] { 0f, 4f, 0f, 0f }, true));
         for (int i = 1; i <= 3; i++)
-            Resources.Register("RandomLevel" + i, MakeLevel(new[] { 20f, 50f + i * 10, 90f + i * 10, 120f + i * 10 }, new[] { 0f, 2f + i, 0f, 0f }, false));
+            Resources.Register("RandomLevel" + i, MakeLevel("RandomLevel" + i, new[] { 20f, 50f + i * 10, 90f + i * 10, 120f + i * 10 }, new[] { 0f, 2f + i, 0f, 0f }, false));
         Resources.Register("Finish", Make("Finish", null, typeof(MeshRenderer)));
         Resources.Register("Hit", Make("Hit", null, typeof(ParticleSystem)));
         Resources.Register("confetti", Make("confetti", null, typeof(ParticleSystem)));
@@ -57,8 +57,8 @@ public static class GameScene {
     }
 
     // A level: a flat start, generated pieces to the given ends, and a flat piece under the finish.
-    static GameObject MakeLevel(float[] ends, float[] heights, bool preset) {
-        GameObject level = Make("Level", null, typeof(Level));
+    static GameObject MakeLevel(string name, float[] ends, float[] heights, bool preset) {
+        GameObject level = Make(name, null, typeof(Level));
         float x = 0, y = 0;
         for (int i = 0; i < ends.Length; i++) {
             bool generated = i > 0 && i < ends.Length - 1;

@@ -8,7 +8,8 @@ using System.Reflection;
 
 namespace UnityEngine {
     public class Object {
-        public string name = "";
+        string _name = "";
+        public virtual string name { get { return _name; } set { _name = value; } }
         internal bool destroyed;
 
         public static bool operator ==(Object a, Object b) {
@@ -199,6 +200,7 @@ namespace UnityEngine {
         public GameObject gameObject;
         public Transform transform => gameObject.transform;
         public string tag => gameObject.tag;
+        public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         internal virtual void OnCloned() { }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
