@@ -96,8 +96,10 @@ public class JobTests : GameTest {
         Assert.True(Car.spin);
         Do("wait 0.1");
         Assert.True(Hull.angularVelocity > 100);
-        Do("release");
+        Car.hull.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D {
+            collider = Manager.level.GetComponentInChildren<EdgeCollider2D>(), otherRigidbody = Hull, contacts = new ContactPoint2D[1] });
         Assert.False(Car.spin);
+        Do("release");
 
         int pulses = Count("[Haptic] ImpactHeavy");
         Do("move 0 1.5 250");
