@@ -137,7 +137,7 @@ public class JobTests : GameTest {
 
     [Fact]
     public void CrossingTheFinishShowsTheWinPanel() {
-        Load(() => ObscuredPrefs.SetBool("flipDone", true));
+        Load(() => { ObscuredPrefs.SetBool("flipDone", true); ObscuredPrefs.SetInt("currentScore", 3); });
         Started();
         Do("move 101 2");
         Assert.True(Manager.gameEnded);
@@ -151,6 +151,10 @@ public class JobTests : GameTest {
         SuperBlur.SuperBlur blur = Camera.main.GetComponent<SuperBlur.SuperBlur>();
         Assert.True(blur.enabled);
         Assert.Equal(1, blur.interpolation);
+        AudioSource sfx = GlobalManager.sfx.GetComponent<AudioSource>();
+        Assert.Equal("goldStar", sfx.clip.name);
+        Assert.True(sfx.isPlaying);
+        Assert.All(UI.winPanel.GetComponent<UIWinPanel>().stars, star => Assert.True(star.activeSelf));
     }
 
     [Fact]
