@@ -26,7 +26,11 @@ public static class Program {
             string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (w.Length == 0) continue;
             if (w[0] == "quit") break;
-            Console.WriteLine(Run(w));
+            try {
+                Console.WriteLine(Run(w));
+            } catch (Exception e) {
+                Console.WriteLine("cannot " + line.Trim() + ": " + (e.InnerException ?? e).Message);
+            }
             Console.WriteLine(Status());
         }
     }

@@ -76,23 +76,20 @@ public class LeanTween : MonoBehaviour {
     public static LTDescr delayedCall(float delayTime, Action callback) => delayedCall(null, delayTime, callback);
     public static LTDescr delayedCall(GameObject gameObject, float delayTime, Action callback) => Add(gameObject, 0, 1, delayTime).setOnComplete(callback);
 
-    public static LTDescr move(GameObject gameObject, Vector3 to, float time) {
-        Vector3 start = gameObject.transform.position;
+    static LTDescr Lerp(GameObject gameObject, Vector3 start, Vector3 to, float time, Action<Vector3> set) {
         LTDescr d = Add(gameObject, 0, 1, time);
-        d.apply = t => gameObject.transform.position = Vector3.Lerp(start, to, t);
+        d.apply = t => set(Vector3.Lerp(start, to, t));
         return d;
     }
+    public static LTDescr move(GameObject gameObject, Vector3 to, float time) =>
+        Lerp(gameObject, gameObject.transform.position, to, time, v => gameObject.transform.position = v);
     public static LTDescr moveY(GameObject gameObject, float to, float time) {
         LTDescr d = Add(gameObject, gameObject.transform.position.y, to, time);
         d.apply = y => { Vector3 p = gameObject.transform.position; gameObject.transform.position = new Vector3(p.x, y, p.z); };
         return d;
     }
-    public static LTDescr scale(GameObject gameObject, Vector3 to, float time) {
-        Vector3 start = gameObject.transform.localScale;
-        LTDescr d = Add(gameObject, 0, 1, time);
-        d.apply = t => gameObject.transform.localScale = Vector3.Lerp(start, to, t);
-        return d;
-    }
+    public static LTDescr scale(GameObject gameObject, Vector3 to, float time) =>
+        Lerp(gameObject, gameObject.transform.localScale, to, time, v => gameObject.transform.localScale = v);
     public static LTDescr rotateZ(GameObject gameObject, float to, float time) {
         Vector3 e = gameObject.transform.localEulerAngles;
         LTDescr d = Add(gameObject, e.z, to, time);

@@ -282,6 +282,7 @@ public class JobTests : GameTest {
             Assert.Same(center, toCenter.connectedBody);
             Assert.Equal(blob.radius * 1.01f, toCenter.distance, 4);
             Assert.True(toCenter.maxDistanceOnly);
+            Assert.True(Physics2D.GetIgnoreCollision(v.GetComponent<CircleCollider2D>(), Car.hull.GetComponent<PolygonCollider2D>()));
         }
         blob.makeHard();
         Assert.False(blob.vertices[5].GetComponent<DistanceJoint2D>().maxDistanceOnly);

@@ -170,15 +170,15 @@ namespace UnityEngine {
             T[] all = GetComponentsInChildren<T>();
             return all.Length > 0 ? all[0] : default;
         }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
+        public T[] GetComponentsInChildren<T>() {
             var list = new List<T>();
-            Collect(this, list, includeInactive);
+            Collect(this, list);
             return list.ToArray();
         }
-        static void Collect<T>(GameObject go, List<T> list, bool includeInactive) {
-            if (!go.activeSelf && !includeInactive) return;
+        static void Collect<T>(GameObject go, List<T> list) {
+            if (!go.activeSelf) return;
             foreach (Component c in go.components) if (c is T t && !c.destroyed) list.Add(t);
-            foreach (Transform child in go.transform.children) Collect(child.gameObject, list, includeInactive);
+            foreach (Transform child in go.transform.children) Collect(child.gameObject, list);
         }
         public T GetComponentInParent<T>() {
             for (Transform t = transform; t != null; t = t.parent) {
