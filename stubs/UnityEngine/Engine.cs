@@ -46,10 +46,13 @@ namespace UnityEngine {
             foreach (Transform child in go.transform.children.ToArray()) Activate(child.gameObject);
         }
 
-        internal static void Running(GameObject go, List<MonoBehaviour> list) {
-            if (!go.activeInHierarchy) return;
+        // The behaviours of a hierarchy that have had OnEnable and not yet OnDisable.
+        internal static List<MonoBehaviour> Running(GameObject go, List<MonoBehaviour> list = null) {
+            list = list ?? new List<MonoBehaviour>();
+            if (!go.activeInHierarchy) return list;
             foreach (Component c in go.components) if (c is MonoBehaviour b && b.onEnableSent) list.Add(b);
             foreach (Transform child in go.transform.children) Running(child.gameObject, list);
+            return list;
         }
 
         static MethodInfo Find(Type type, string name) {
@@ -169,9 +172,7 @@ namespace UnityEngine {
         internal static void DestroyNow(Object o) {
             if (o.destroyed) return;
             if (o is GameObject go) {
-                var running = new List<MonoBehaviour>();
-                Running(go, running);
-                foreach (MonoBehaviour b in running) b.SetRunning(false);
+                foreach (MonoBehaviour b in Running(go)) b.SetRunning(false);
                 DestroyTree(go);
                 if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
             } else if (o is Component c) {

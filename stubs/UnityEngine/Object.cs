@@ -140,8 +140,7 @@ namespace UnityEngine {
 
         public void SetActive(bool value) {
             if (activeSelf == value) return;
-            var before = new List<MonoBehaviour>();
-            if (!value) Engine.Running(this, before);
+            List<MonoBehaviour> before = Engine.Running(this);
             activeSelf = value;
             if (value) Engine.Activate(this);
             else foreach (MonoBehaviour b in before) b.SetRunning(false);
