@@ -35,7 +35,8 @@ public static class GameScene {
         Screen.safeArea = new Rect(0, 102, 1125, 2202);
 
         Engine.BeginLoad();
-        GameObject global = Make("GlobalManager", null, typeof(GlobalManager), typeof(SfxModule), typeof(AudioSource));
+        GameObject global = Make("GlobalManager", null, typeof(GlobalManager), typeof(SfxModule), typeof(AudioSource), typeof(Purchaser));
+        global.GetComponent<Purchaser>().objToHide = Panel("PurchaseProgress", global.transform, false, typeof(Image));
         Resources.Register("GlobalManager", global);
         Resources.Register("Level1", MakeLevel("Level1", new[] { 20f, 50f, 80f, 110f }, new[] { 0f, 3f, 1f, 1f }, true));
         Resources.Register("Level2", MakeLevel("Level2", new[] { 20f, 60f, 100f, 130f }, new[] { 0f, 4f, 0f, 0f }, true));
@@ -172,7 +173,7 @@ public static class GameScene {
         for (int i = 0; i < 3; i++) Make("Background" + i, camera.transform, typeof(MeshRenderer));
 
         GameObject canvas = UI("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster));
-        GameObject manager = Make("LevelManager", null, typeof(LevelManager), typeof(UIManager), typeof(Purchaser));
+        GameObject manager = Make("LevelManager", null, typeof(LevelManager), typeof(UIManager));
         UIManager ui = manager.GetComponent<UIManager>();
         ui.mainPanel = (RectTransform)UI("MainPanel", canvas.transform).transform;
         Transform main = ui.mainPanel;
@@ -213,6 +214,5 @@ public static class GameScene {
         levelManager.offroader = offroader;
         levelManager.bike = bike;
         levelManager.flipTip = Panel("FlipTip", canvas.transform, false, typeof(Text));
-        manager.GetComponent<Purchaser>().objToHide = Panel("PurchaseProgress", canvas.transform, false, typeof(Image));
     }
 }

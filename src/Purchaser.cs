@@ -164,7 +164,9 @@ public class Purchaser : MonoBehaviour, IStoreListener {
     if (objToHide) {
       objToHide.SetActive(false);
     }
-    BoughtEvent(null);
+    if (BoughtEvent != null) {
+      BoughtEvent(null);
+    }
   }
   public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason) {
     Invoke("HideProgressPanel", 0.2f);

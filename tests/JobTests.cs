@@ -249,10 +249,12 @@ public class JobTests : GameTest {
 
     [Fact]
     public void StoreDeclinesUnlessATestPays() {
-        Load();
+        // The store is static; every test is a new game in this one process, so unbind it from the last game's Purchaser.
         typeof(Purchaser).GetField("m_StoreController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         Load();
-        Purchaser store = Manager.GetComponent<Purchaser>();
+        Do("click OnRestartLevel");
+        Do("wait 0.2");
+        Purchaser store = GlobalManager.GetInstance().GetComponent<Purchaser>();
         Assert.Equal("$0.99", store.GetProductCost(Purchaser.kProductIDNoAds));
         string bought = "none";
         store.BoughtEvent += id => bought = id;
@@ -262,6 +264,7 @@ public class JobTests : GameTest {
         Assert.Contains("PaymentDeclined", log.ToString());
         Do("wait 0.3");
         Assert.False(store.objToHide.activeSelf);
+        Assert.DoesNotContain("Exception", log.ToString());
 
         UnityPurchasing.testPays = true;
         store.Buychar(3);

@@ -148,13 +148,13 @@ public class RuleTests : GameTest {
     [Fact]
     public void StoreRefusesUnknownProductsAndSavedProgressSurvivesARestart() {
         Load();
-        Purchaser store = Manager.GetComponent<Purchaser>();
-        store.BoughtEvent += id => { };
+        Purchaser store = GlobalManager.GetInstance().GetComponent<Purchaser>();
         store.objToHide.SetActive(true);
         store.BuyProductID("com.example.unknown");
         Do("wait 0.3");
         Assert.False(store.objToHide.activeSelf);
         Assert.Contains("either is not found or is not available", log.ToString());
+        Assert.DoesNotContain("Exception", log.ToString());
 
         string prefs = Path.Combine(Directory.CreateTempSubdirectory().FullName, "prefs.json");
         GameScene.Setup(prefs);
