@@ -163,6 +163,7 @@ public static class GameScene {
         camera.transform.localPosition = new Vector3(0, 0, -10);
         CameraManager follow = camera.GetComponent<CameraManager>();
         follow.mainCharacter = offroader.hull.gameObject;
+        follow.follow = true;
         follow.lagX = follow.lagY = 5;
         follow.offsetX = 3;
         SuperBlur.SuperBlur blur = camera.GetComponent<SuperBlur.SuperBlur>();

@@ -24,7 +24,7 @@ public class CameraManager : MonoBehaviour
 
     void FixedUpdate()
     {
-        if (mainCharacter == null)
+        if (mainCharacter == null || !follow)
             return;
 
         // Scaling by timeScale slows the follow in slow motion and stops it when paused.

@@ -34,12 +34,13 @@ public class GlobalManager : MonoBehaviour {
 
     private static GlobalManager instance;
     /// <summary>
-    /// First call resets the saved volume to 0, forces level to at least 1 and counts the LevelN
-    /// resources; later calls only return the instance.
+    /// First call sets the saved volume to 0 if none is saved yet, forces level to at least 1 and
+    /// counts the LevelN resources; later calls only return the instance.
     /// </summary>
     public static GlobalManager GetInstance() {
         if (!instance) {
-            ObscuredPrefs.SetFloat("vol", 0);
+            if (!ObscuredPrefs.HasKey("vol"))
+                ObscuredPrefs.SetFloat("vol", 0);
             UIManager.startCondition = StartCondition.MainMenu;
             Application.targetFrameRate = 60;
             if (ObscuredPrefs.GetInt("level") < 1)

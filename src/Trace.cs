@@ -78,7 +78,7 @@ public class Trace : MonoBehaviour {
                 for (int i = 0; i < verticesCount; i += 2) {
                     // cnt counts pairs shifted this frame; v reaches 1 at the last shifted pair
                     // and is clamped beyond it.
-                    float t = (1.0f / cnt) * (i / 2.0f);
+                    float t = (1.0f / Mathf.Max(cnt, 1)) * (i / 2.0f);
                     if (t > 1) t = 1;
                     uvs[i] = new Vector2(1, t);
                     uvs[i + 1] = new Vector2(0, t);

@@ -4,6 +4,7 @@ using TMPro;
 public class UIMessage : MonoBehaviour
 {
     public TextMeshProUGUI text;
+    int clearId;
 
     void Awake()
     {
@@ -78,10 +79,12 @@ public class UIMessage : MonoBehaviour
                 break;
         }
 
-        // Bound to this object, so LeanTween.cancel on it also stops the clearing.
-        LeanTween.delayedCall(gameObject, duration, () =>
+        // Bound to this object, so LeanTween.cancel on it also stops the clearing. A newer message
+        // cancels the clearing of the one it replaces.
+        LeanTween.cancel(gameObject, clearId);
+        clearId = LeanTween.delayedCall(gameObject, duration, () =>
         {
             text.text = "";
-        });
+        }).id;
     }
 }

@@ -50,11 +50,12 @@ public class UIWinPanel : MonoBehaviour
 			stars[i].transform.position += new Vector3(UnityEngine.Random.Range(-200, 200), UnityEngine.Random.Range(50, 150), 0);
 			LeanTween.scale(stars[i],Vector3.one, .3f);
 			LeanTween.move(stars[i],startPosition, .3f).setEaseOutBounce();
+			int starIndex = i;
             LeanTween.delayedCall(stars[i], .15f, () =>
             {
                 GlobalManager.sfx.PlaySound("starArrived");
 
-                if (i == 2)
+                if (starIndex == 2)
 				{
                         ShowGoldStars();
 				}

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public class LTDescr {
+    static int lastId;
+    public readonly int id = ++lastId;
     internal GameObject target;
     internal float from, to, time, elapsed;
     internal bool ignoreTimeScale, cancelled;
@@ -99,6 +101,9 @@ public class LeanTween : MonoBehaviour {
 
     public static void cancel(GameObject gameObject) {
         foreach (LTDescr d in tweens.ToArray()) if (d.target == gameObject) Remove(d);
+    }
+    public static void cancel(GameObject gameObject, int id) {
+        foreach (LTDescr d in tweens.ToArray()) if (d.target == gameObject && d.id == id) Remove(d);
     }
     public static void cancelAll() {
         foreach (LTDescr d in tweens.ToArray()) Remove(d);

@@ -24,6 +24,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes {
         }
         static string Get(string key) => values.TryGetValue(key, out string v) ? v : null;
 
+        public static bool HasKey(string key) => values.ContainsKey(key);
         public static int GetInt(string key) => int.TryParse(Get(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : 0;
         public static void SetInt(string key, int value) => Set(key, value.ToString(CultureInfo.InvariantCulture));
         public static float GetFloat(string key) => float.TryParse(Get(key), NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : 0;

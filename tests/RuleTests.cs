@@ -162,11 +162,14 @@ public class RuleTests : GameTest {
         Program.Wait(0.1f);
         Do("click OnNextLevel");
         Do("wait 0.2");
+        Do("click OnSound");
+        Do("wait 1.1");
         GameScene.Setup(prefs);
         UnityEngine.SceneManagement.SceneManager.LoadScene("GamePlay");
         Program.Wait(0.1f);
         Assert.Equal(2, GlobalManager.GetCurrentLevel());
         Assert.Equal("Level2(Clone)", Manager.level.name);
         Assert.False(ObscuredPrefs.GetBool("firstLaunch"));
+        Assert.Equal(1, AudioListener.volume);
     }
 }
