@@ -46,7 +46,7 @@ public class Blob : MonoBehaviour
         radius = perimeter / Mathf.PI / 2;
         area = Mathf.Pow(radius, 2) * Mathf.PI;
 
-        centerVertex = Instantiate(blobVertex, new Vector3(transform.position.x, transform.position.y, transform.position.z), Quaternion.identity, transform);
+        centerVertex = Instantiate(blobVertex, transform.position, Quaternion.identity, transform);
         centerVertex.GetComponent<Rigidbody2D>().fixedAngle = false;
         centerVertex.GetComponent<Rigidbody2D>().mass = 10;
         centerVertex.GetComponent<Rigidbody2D>().angularDrag = 0.5f;
@@ -73,7 +73,7 @@ public class Blob : MonoBehaviour
 
             Physics2D.IgnoreCollision(vert.GetComponent<CircleCollider2D>(), holeCollider);
 
-            DistanceJoint2D joint = vert.gameObject.AddComponent<DistanceJoint2D>() as DistanceJoint2D;
+            DistanceJoint2D joint = vert.gameObject.AddComponent<DistanceJoint2D>();
             joint.connectedBody = centerVertex.GetComponent<Rigidbody2D>();
 
             joint.autoConfigureDistance = false;
@@ -89,7 +89,7 @@ public class Blob : MonoBehaviour
 
             joint.maxDistanceOnly = true;
 
-            SpringJoint2D spring = vert.gameObject.AddComponent<SpringJoint2D>() as SpringJoint2D;
+            SpringJoint2D spring = vert.gameObject.AddComponent<SpringJoint2D>();
 
             spring.connectedBody = centerVertex.GetComponent<Rigidbody2D>();
             spring.autoConfigureConnectedAnchor = false;
@@ -150,7 +150,7 @@ public class Blob : MonoBehaviour
 
     private void connectVertices(BlobVertex v1, BlobVertex v2)
     {
-        DistanceJoint2D joint = v1.gameObject.AddComponent<DistanceJoint2D>() as DistanceJoint2D;
+        DistanceJoint2D joint = v1.gameObject.AddComponent<DistanceJoint2D>();
         joint.connectedBody = v2.GetComponent<Rigidbody2D>();
 
         joint.distance = distanceBetweenCircles;

@@ -150,7 +150,6 @@ public class FlexPipe : MonoBehaviour
                     Quaternion quat = Quaternion.AngleAxis(curRot, Vector3.forward);
 
                     verts.Add(quat * displacement + pos + ashift);
-                    Mathf.Sin(i / 3f);
                     uvs.Add(new Vector2((uvy), 1.0f / uvSegments * 2 * j));
 
                     if (j < uvSegments)
@@ -192,7 +191,7 @@ public class FlexPipe : MonoBehaviour
 
                         verts.Add(quat * displacement + realCurPos + ashift);
 
-                        var divis = (float)elements.Count + 3 + l;
+                        var divis = elements.Count + 3 + l;
                         uvs.Add(new Vector2(1.0f / realPointsPerStep * (divis), 1.0f / uvSegments * 2 * j));
 
                         if (j < uvSegments)

@@ -168,7 +168,6 @@ public class Offroader : MonoBehaviour {
 
 
     foreach (GameObject wheel in wheels) {
-      List<BlobVertex> wheelVertexes = wheel.GetComponent<Blob>().vertices;
       wheel.GetComponent<Blob>().centerVertex.GetComponent<Rigidbody2D>().AddTorque(torque);
     }
     torque *= 0.9f;
@@ -180,7 +179,7 @@ public class Offroader : MonoBehaviour {
       motorSourceDrag.isPlaying) {
       float timeToPlay = 0;
       if (motorSourceRazgon.isPlaying) {
-        timeToPlay = timeToPlay = motorSourceRazgon.clip.length - motorSourceRazgon.time;
+        timeToPlay = motorSourceRazgon.clip.length - motorSourceRazgon.time;
         motorSourceRazgon.Stop();
       } else if (motorSourceDrag.isPlaying) {
         timeToPlay = motorSourceDrag.time;

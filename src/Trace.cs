@@ -67,10 +67,10 @@ public class Trace : MonoBehaviour {
                 }
         }
         // Adds a new head only after a real move, so prevCirclePos keeps the last recorded point.
-        if (!circle || Vector3.Distance(prevCirclePos, circlePos) > 0.01f || circle.GetComponent<Rigidbody2D>().isKinematic == true) {
+        if (!circle || Vector3.Distance(prevCirclePos, circlePos) > 0.01f || circle.GetComponent<Rigidbody2D>().isKinematic) {
             if (draw) {
                 thinningCoef *= 0.99f;
-                Vector2 direction = (Vector2)(circlePos - prevCirclePos);
+                Vector2 direction = circlePos - prevCirclePos;
                 Vector3 right = new Vector3(-direction.y, direction.x, 0);
                 Vector3 rightNormalized = right.normalized;
                 vertices[0] = new Vector3(circlePos.x, circlePos.y, zPos);

@@ -74,7 +74,7 @@ public class UIWinPanel : MonoBehaviour
 			// back, over 0.19 s.
 			int starIndex = 2;
 			stars[i].SetActive(false);
-			GameObject gStar = (GameObject)stars[i];
+			GameObject gStar = stars[i];
 			gStar.SetActive(true);
 
 			float defRot = gStar.transform.eulerAngles.z;

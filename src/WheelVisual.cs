@@ -10,9 +10,6 @@ public class WheelVisual : MonoBehaviour {
 	private int[] triangles;
 
 	void Start() {
-		Quaternion originalRotation = transform.rotation;
-		transform.rotation = originalRotation;
-
 		recalculateTrianglesAndUVs();
 		// One tire edge for every two blob vertices. Update places them on even vertex indices.
 		edges = new GameObject[blob.vertices.Count/2];
@@ -92,9 +89,6 @@ public class WheelVisual : MonoBehaviour {
 		}
 
 		var wheelBlobs = blob.vertices;
-
-		Vector2 topVertex = wheelBlobs[0].transform.position;
-		Vector2 bottomVertex = wheelBlobs[(int)Mathf.Floor(wheelBlobs.Count / 2)].transform.position;
 
 		Mesh mesh = transform.gameObject.GetComponent<MeshFilter>().mesh;
 		// Clearing first keeps old triangles from pointing past a vertex array of a different
