@@ -34,10 +34,10 @@ public class Chains : MonoBehaviour
         int curNumber = 0;
         // Needs at least one child; with one there are no segments and linkBodyToConnect stays
         // null.
-        int lastNumber = base.transform.childCount - 1;
+        int lastNumber = transform.childCount - 1;
 
-        colliderUnderOrigin = Physics2D.OverlapPoint(base.transform.GetChild(0).transform.position);
-        colliderUnderEnd = Physics2D.OverlapPoint(base.transform.GetChild(lastNumber).transform.position);
+        colliderUnderOrigin = Physics2D.OverlapPoint(transform.GetChild(0).position);
+        colliderUnderEnd = Physics2D.OverlapPoint(transform.GetChild(lastNumber).position);
 
         links = new List<GameObject>();
 
@@ -47,8 +47,8 @@ public class Chains : MonoBehaviour
             {
                 break;
             }
-            Vector2 origin = base.transform.GetChild(curNumber).transform.position;
-            Vector2 end = base.transform.GetChild(curNumber + 1).transform.position;
+            Vector2 origin = transform.GetChild(curNumber).position;
+            Vector2 end = transform.GetChild(curNumber + 1).position;
 
             makeChain(origin, end);
             curNumber++;
@@ -70,10 +70,10 @@ public class Chains : MonoBehaviour
 
         float length = Vector2.Distance(origin, end);
 
-        var ppp = Instantiate(chainLinkPrefab);
+        var sampleLink = Instantiate(chainLinkPrefab);
 
-        float xSize = ppp.GetComponent<BoxCollider2D>().bounds.size.x;
-        Destroy(ppp);
+        float xSize = sampleLink.GetComponent<BoxCollider2D>().bounds.size.x;
+        Destroy(sampleLink);
 
         // Truncation keeps whole links and stretches them to fill the gap; a segment shorter than
         // one link gives zero links and a division by zero.

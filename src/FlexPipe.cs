@@ -47,7 +47,7 @@ public class FlexPipe : MonoBehaviour
         float prevRadius = 0;
 
         // Vertices are made relative to this object's position; rotation and scale are not undone.
-        Vector3 ashift = -transform.position;
+        Vector3 localShift = -transform.position;
 
         for (int i = 0; i < count; i++)
         {
@@ -78,7 +78,7 @@ public class FlexPipe : MonoBehaviour
                 prevRadius = radius;
 
                 var end = pos - (Vector3)dir * radius * 1.2f;
-                verts.Add(end + ashift);
+                verts.Add(end + localShift);
                 uvs.Add(new Vector2(0, 0.5f));
 
                 // Start cap: a tip vertex at index 0, then two narrowing rings fanned to it and
@@ -97,7 +97,7 @@ public class FlexPipe : MonoBehaviour
                         var displacement = new Vector3(0, Mathf.Cos(angle) * realCurRadius, Mathf.Sin(angle) * realCurRadius);
                         Quaternion quat = Quaternion.AngleAxis(rot, Vector3.forward);
 
-                        verts.Add(quat * displacement + realCurPos + ashift);
+                        verts.Add(quat * displacement + realCurPos + localShift);
                         // V runs 0 to 2 around the ring, so the texture wraps twice.
                         uvs.Add(new Vector2(1.0f / realPointsPerStep * (l + 1), 1.0f / uvSegments * 2 * j));
 
@@ -149,7 +149,7 @@ public class FlexPipe : MonoBehaviour
                     var displacement = new Vector3(0, Mathf.Cos(angle) * curRadius, Mathf.Sin(angle) * curRadius);
                     Quaternion quat = Quaternion.AngleAxis(curRot, Vector3.forward);
 
-                    verts.Add(quat * displacement + pos + ashift);
+                    verts.Add(quat * displacement + pos + localShift);
                     uvs.Add(new Vector2((uvy), 1.0f / uvSegments * 2 * j));
 
                     if (j < uvSegments)
@@ -189,7 +189,7 @@ public class FlexPipe : MonoBehaviour
                         var displacement = new Vector3(0, Mathf.Cos(angle) * realCurRadius, Mathf.Sin(angle) * realCurRadius);
                         Quaternion quat = Quaternion.AngleAxis(rot, Vector3.forward);
 
-                        verts.Add(quat * displacement + realCurPos + ashift);
+                        verts.Add(quat * displacement + realCurPos + localShift);
 
                         var divis = elements.Count + 3 + l;
                         uvs.Add(new Vector2(1.0f / realPointsPerStep * (divis), 1.0f / uvSegments * 2 * j));
@@ -217,7 +217,7 @@ public class FlexPipe : MonoBehaviour
                     if (l == 1)
                     {
                         var end = pos + (Vector3)dir * radius * 1.2f;
-                        verts.Add(end + ashift);
+                        verts.Add(end + localShift);
                         uvs.Add(new Vector2(1, 0.5f));
                     }
                 }

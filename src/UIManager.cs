@@ -168,7 +168,7 @@ public class UIManager : MonoBehaviour
 	{
         reward = RewardType.SkipLevel;
 	}
-	private void OnRWCompleted(string adUnitId, string hz, float hz2) 
+	private void OnRWCompleted(string adUnitId, string label, float amount) 
 	{
 	}
 
